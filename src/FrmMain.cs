@@ -597,6 +597,7 @@ namespace IPHits {
 						IPRanges_counter++;
 					}
 				}
+				srIPRanges.Close();
 
 				sbpStatus.Text = IPRanges_counter.ToString() + " IP Ranges Loaded.";
 			}
