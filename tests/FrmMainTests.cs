@@ -13,17 +13,18 @@ namespace IPHits.Tests {
 		static readonly string Dir = Application.StartupPath;
 		static readonly string Ranges = Path.Combine(Dir, "rangetest.txt");
 		static readonly string Source = Path.Combine(Dir, "..", "..", "..", "..");
+		static readonly string Shipped = File.ReadAllText(Path.Combine(Source, "src", "rangetest.txt"));
 		const string MailDir = "/tmp/iphits-mail/new";
 
 		readonly FrmMain form = new FrmMain();
 
 		public FrmMainTests() {
-			File.WriteAllText(Ranges, File.ReadAllText(Path.Combine(Source, "src", "rangetest.txt")));
+			File.WriteAllText(Ranges, Shipped);
 		}
 
 		public void Dispose() {
 			form.Dispose();
-			File.WriteAllText(Ranges, File.ReadAllText(Path.Combine(Source, "src", "rangetest.txt")));
+			File.WriteAllText(Ranges, Shipped);
 		}
 
 		static T Field<T>(object o, string name) {
