@@ -689,7 +689,8 @@ namespace IPHits {
 								// This shows the count before the current hit is added.
 								sbpStatus.Text = hits.ToString() + " hits found.";
 								// In raw mode every matching line gets its own entry keyed by the
-								// integer hit count. Those keys are never IP strings, so
+								// integer entry count, which earlier runs' entries do not reuse.
+								// Those keys are never IP strings, so
 								// cmdSubmit_Click's lookup by i.Text returns null for these rows.
 								if (p.Alt == "true") {
 									Results rs = new Results();
@@ -703,7 +704,7 @@ namespace IPHits {
 									rs.date = matches.Groups[id].ToString();
 									rs.raw = buff;
 
-									FoundIPs.Add(hits, rs);
+									FoundIPs.Add(FoundIPs.Count, rs);
 
 									RefreshListView();
 								}
@@ -738,7 +739,10 @@ namespace IPHits {
 				}
 				sbpStatus.Text = hits.ToString() + " hits found. Done.";
 			}
-			catch (Exception) { }
+			catch (Exception ex) {
+				sbpStatus.Text = "Parsing log failed.";
+				MessageBox.Show(this, ex.Message, "Error");
+			}
 		}
 
 		private void cmdSubmit_Click(object sender, System.EventArgs e) {

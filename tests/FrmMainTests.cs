@@ -151,12 +151,17 @@ namespace IPHits.Tests {
 
 			Assert.Equal(new[] { "192.0.2.10|192.0.2.0|192.0.2.255|2|false||TEST-NET-1 (RFC 5737)|10/Dec/2026:10:00:00 +0000" }, Rows());
 			Assert.Equal("2 hits found. Done.", Status());
+
+			Field<TextBox>(form, "txtLogName").Text = Path.Combine(Dir, "missing.log");
+			Assert.Single(Messages(() => Click("cmdFindHits")));
+			Assert.Equal("Parsing log failed.", Status());
 		}
 
 		[Fact]
 		public void Find_hits_in_raw_mode_lists_every_matching_line() {
 			form.Show();
-			FindHits("iptables firewall log", Firewall("10:00:00", "198.51.100.7"), Firewall("10:00:05", "8.8.8.8"), Firewall("10:00:09", "198.51.100.7"));
+			FindHits("iptables firewall log", Firewall("10:00:00", "198.51.100.7"));
+			FindHits("iptables firewall log", Firewall("10:00:05", "8.8.8.8"), Firewall("10:00:09", "198.51.100.7"));
 
 			Assert.Equal(new[] {
 				"198.51.100.7|198.51.100.0|198.51.100.255|raw|raw|raw|TEST-NET-2 (RFC 5737)|Dec 10 10:00:00",
