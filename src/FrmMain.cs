@@ -474,7 +474,7 @@ namespace IPHits {
 
 			// Elements are read in strict document order: settings, iprangesurl, logpatterns, then
 			// categories. Any deviation throws, and the catch drops the rest of the settings
-			// without a message.
+			// and shows the error.
 			try {
 				XmlTextReader tr = new XmlTextReader(XMLSettings);
 				tr.XmlResolver = null;
@@ -529,8 +529,10 @@ namespace IPHits {
 
 				tr.ReadEndElement();
 				tr.ReadEndElement();
+				tr.Close();
 			}
-			catch (Exception) {
+			catch (Exception ex) {
+				MessageBox.Show(this, ex.Message, "Error");
 				return;
 			}
 		}
@@ -574,7 +576,7 @@ namespace IPHits {
 			}
 
 			// The list is cleared before reading, so a read failure partway through leaves only
-			// the ranges read so far.
+			// the ranges read so far, and shows the error.
 			IPRanges.Clear();
 
 			try {
@@ -601,7 +603,9 @@ namespace IPHits {
 
 				sbpStatus.Text = IPRanges_counter.ToString() + " IP Ranges Loaded.";
 			}
-			catch (Exception) { }
+			catch (Exception ex) {
+				MessageBox.Show(null, ex.Message, "Error");
+			}
 		}
 
 		private void FrmMain_Load(object sender, System.EventArgs e) {
@@ -737,6 +741,7 @@ namespace IPHits {
 						}
 					}
 				}
+				sr.Close();
 				sbpStatus.Text = hits.ToString() + " hits found. Done.";
 			}
 			catch (Exception ex) {
@@ -844,7 +849,9 @@ namespace IPHits {
 				fsRange.Close();
 				LoadTestRanges();
 			}
-			catch (Exception) {
+			catch (Exception ex) {
+				sbpStatus.Text = "Downloading test ranges failed.";
+				MessageBox.Show(this, ex.Message, "Error");
 			}
 		}
 

@@ -241,7 +241,7 @@ namespace IPHits.Tests {
 
 			File.WriteAllText(Ranges, "Docs:192.0.2.0-192.0.2.255");
 			form.iprangesurl = "http://localhost:1/rangetest.txt";
-			Click("menuSettingsDLTestRanges");
+			Messages(() => Click("menuSettingsDLTestRanges"));
 			Assert.Equal("Docs:192.0.2.0-192.0.2.255", File.ReadAllText(Ranges));
 			Assert.Equal(4, form.IPRanges.Count);
 		}
