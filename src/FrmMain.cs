@@ -487,7 +487,7 @@ namespace IPHits {
 					tr.ReadStartElement("pattern");
 
 					p.Name = tr.ReadElementString("name");
-					p.Alt = tr.ReadElementString("raw");
+					p.Raw = tr.ReadElementString("raw");
 
 					string parms = tr.ReadElementString("parameters");
 					string[] parm = parms.Split(delimiters);
@@ -696,7 +696,7 @@ namespace IPHits {
 								// integer entry count, which earlier runs' entries do not reuse.
 								// Those keys are never IP strings, so
 								// cmdSubmit_Click's lookup by i.Text returns null for these rows.
-								if (p.Alt == "true") {
+								if (p.Raw == "true") {
 									Results rs = new Results();
 
 									rs.ip = mip;

@@ -8,7 +8,7 @@ namespace IPHits {
 	public class Pattern {
 		public string Name;
 		// The <raw> text; "true" lists every matching line on its own instead of a tally per IP.
-		public string Alt;
+		public string Raw;
 		public System.Collections.Hashtable Parameters = new System.Collections.Hashtable();
 		public string Regex;
 	}
