@@ -859,17 +859,17 @@ namespace IPHits {
 			EmailResults er = new EmailResults();
 			string r = "";
 
-			IDictionaryEnumerator ert = FoundIPs.GetEnumerator();
+			IDictionaryEnumerator en = FoundIPs.GetEnumerator();
 
-			while (ert.MoveNext()) {
-				Results tert = (Results)(ert.Value);
+			while (en.MoveNext()) {
+				Results result = (Results)(en.Value);
 				// Builds the same text as the export, for the mail dialog.
-				if (tert.raw == "") {
-					r += tert.ip + "," + tert.ipStart + "," + tert.ipEnd + "," + tert.hits + "," + tert.badData + "," + tert.content + "," + tert.comment + "," + tert.date;
+				if (result.raw == "") {
+					r += result.ip + "," + result.ipStart + "," + result.ipEnd + "," + result.hits + "," + result.badData + "," + result.content + "," + result.comment + "," + result.date;
 					r += System.Environment.NewLine;
 				}
 				else {
-					r += tert.raw + System.Environment.NewLine;
+					r += result.raw + System.Environment.NewLine;
 				}
 			}
 
@@ -900,8 +900,8 @@ namespace IPHits {
 		}
 
 		private void menuHelpAbout_Click(object sender, System.EventArgs e) {
-			aboutiphits aubout = new aboutiphits();
-			aubout.ShowDialog();
+			aboutiphits about = new aboutiphits();
+			about.ShowDialog();
 		}
 
 		private void cboContent_SelectedIndexChanged(object sender, System.EventArgs e) {
