@@ -463,7 +463,7 @@ namespace IPHits {
 		}
 
 		private void LoadXMLSettings() {
-			string XMLSettings = Application.StartupPath.ToString() + @"\IPHits.xml";
+			string XMLSettings = Application.StartupPath + @"\IPHits.xml";
 
 			char[] delimiters = new char[] {','};
 
@@ -563,12 +563,11 @@ namespace IPHits {
 		}
 
 		private byte[] GetBytes(string ip) {
-			IPAddress ipBuff = IPAddress.Parse(ip);
-			return ipBuff.GetAddressBytes();
+			return IPAddress.Parse(ip).GetAddressBytes();
 		}
 
 		private void LoadTestRanges() {
-			string IPRangeFileName = Application.StartupPath.ToString() + @"\rangetest.txt";
+			string IPRangeFileName = Application.StartupPath + @"\rangetest.txt";
 
 			if ((File.Exists(IPRangeFileName)) == false) {
 				MessageBox.Show(null, "Unable to find rangetest.txt in Application folder", "Error");
@@ -622,7 +621,7 @@ namespace IPHits {
 			fd.Filter = "Log Files (*.*) | *.*";
 
 			if (fd.ShowDialog() == DialogResult.OK) {
-				txtLogName.Text = fd.FileName.ToString();
+				txtLogName.Text = fd.FileName;
 			}
 		}
 
@@ -819,15 +818,13 @@ namespace IPHits {
 		}
 
 		private void menuSettingsDLTestRanges_Click(object sender, System.EventArgs e) {
-			string ipRangesURL = iprangesurl;
-
 			sbpStatus.Text = "Downloading current test ranges...";
 			// Lets the status text paint before the download blocks the UI thread.
 			Application.DoEvents();
 
 			try {
 
-				HttpWebRequest ipRangesRequest = (HttpWebRequest)WebRequest.Create(ipRangesURL);
+				HttpWebRequest ipRangesRequest = (HttpWebRequest)WebRequest.Create(iprangesurl);
 				HttpWebResponse ipRangesResponse = (HttpWebResponse)ipRangesRequest.GetResponse();
 
 				Stream ipRangesStream = ipRangesResponse.GetResponseStream();
