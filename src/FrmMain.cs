@@ -692,9 +692,9 @@ namespace IPHits {
 								// This shows the count before the current hit is added.
 								sbpStatus.Text = hits.ToString() + " hits found.";
 								// In raw mode every matching line gets its own entry keyed by the
-								// integer entry count, which earlier runs' entries do not reuse.
-								// Those keys are never IP strings, so
-								// cmdSubmit_Click's lookup by i.Text returns null for these rows.
+								// integer entry count, which earlier runs' entries do not reuse. Those
+								// keys are never IP strings, so cmdSubmit_Click's lookup by i.Text
+								// returns null for these rows.
 								if (p.Raw == "true") {
 									Results rs = new Results();
 
